@@ -1,0 +1,20 @@
+using System;
+using System.Text;
+using System.Security.Cryptography;
+
+public class LorviRo {
+	protected static MD5 md5;
+	
+	public static string GetHash(string str) {
+		UTF8Encoding encoder = new UTF8Encoding();
+		Byte[] originalBytes = encoder.GetBytes(str);
+		MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
+		Byte[] encodedBytes = md5.ComputeHash(originalBytes);
+ 
+		string filename = String.Empty;
+		for (int i = 0; i < encodedBytes.Length; i++) {
+			filename+=Convert.ToString(encodedBytes[i],16).PadLeft(2,'0');
+		}
+		return filename.PadLeft(32,'0');
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class UICloseButton : MonoBehaviour {
+	public void Close() {
+		Application.Quit();
+	}
+}
