@@ -12,7 +12,7 @@ namespace UnityEngine {
         static Dictionary<string, Action> _scenes = new Dictionary<string, Action>();
         static bool _loading;
 
-        public static int frame { get; private set; }
+        internal static int frame { get; private set; }
         public static bool quit { get; internal set; }
 
         public static void RegisterScene(string name, Action build) {
