@@ -36,7 +36,7 @@ namespace UnityEngine {
             _loading = true;
             _scenes[name]();
             _loading = false;
-            foreach (var g in objects.ToArray())
+            foreach (var g in objects.Where(g => g.transform.parent == null).ToArray())
                 Awaken(g);
         }
 
