@@ -166,6 +166,10 @@ public class GameTests {
         Do("press play", "wait 3.5");
         Assert.Equal(1, game.dentistsKilled);
         Assert.True(game.playerScore > 0);
+        Until(() => game.gameState == GameState.OVER, 60f);
+        int score = game.playerScore;
+        Do("wait 1");
+        Assert.Equal(score, game.playerScore);
     }
 
     class TamperedFile : ObfuscatedFile {
@@ -265,6 +269,7 @@ public class GameTests {
         Assert.Equal(1, landings);
         Assert.Equal(-0.5f, arrow.transform.position.y, 3);
         Assert.Equal(new[] { 0, 1, 2 }, Enumerable.Range(-1, 5).Where(game.player.Intersects));
+        Assert.Equal(new[] { 2, 3, 4 }, Enumerable.Range(-1, 7).Where(s => game.player.WouldIntersect(4, s)));
     }
 
     [Fact]

@@ -61,7 +61,7 @@ public class Player : MonoBehaviour {
     }
 
     public bool WouldIntersect(int playerStep, int intersectionStep) {
-        return intersectionStep <= step && intersectionStep >= step + 1 - length;
+        return intersectionStep <= playerStep && intersectionStep >= playerStep + 1 - length;
     }
 
     public float TimeToDodge(int playerStep, int intersectionStep) {
@@ -128,6 +128,7 @@ public class Player : MonoBehaviour {
 
     public void Run() {
         running = true;
+        feasting = false;
         playerAnimation.Run();
         if (_feastingRagdoll != null) {
             GameManager.instance.FinishPlayerFeast();
