@@ -176,7 +176,7 @@ public class GameTests {
         public TamperedFile(string name) : base(name) { }
 
         public void Tamper(string key) {
-            string hash = LorviRo.GetHash(key);
+            string hash = HashUtils.GetHash(key);
             if (_intValues.ContainsKey(hash))
                 _intValues[hash] ^= 1;
             else
@@ -208,7 +208,7 @@ public class GameTests {
         Assert.Equal(4000000000U, reopened.GetUInt("uint"));
         Assert.True(reopened.GetBool("bool"));
         Assert.Equal(date, reopened.GetDateTime("date", DateTime.MinValue));
-        string saved = File.ReadAllText(Path.Combine(data, LorviRo.GetHash("Types") + ".txt"));
+        string saved = File.ReadAllText(Path.Combine(data, HashUtils.GetHash("Types") + ".txt"));
         Assert.DoesNotContain("name", saved);
         file.Tamper("int");
         file.Tamper("name");

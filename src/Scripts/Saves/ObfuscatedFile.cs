@@ -35,8 +35,8 @@ public class ObfuscatedFile : SaveFile {
 		_loadedInts = new Dictionary<string,int>();
 		_loadedLongs = new Dictionary<string,long>();
 		_loadedStrings = new Dictionary<string,string>();
-		_filePath = UnityEngine.Application.persistentDataPath+"/"+LorviRo.GetHash(name)+".txt";
-		_tempPath = UnityEngine.Application.persistentDataPath+"/"+LorviRo.GetHash(name+"_temp")+".txt";
+		_filePath = UnityEngine.Application.persistentDataPath+"/"+HashUtils.GetHash(name)+".txt";
+		_tempPath = UnityEngine.Application.persistentDataPath+"/"+HashUtils.GetHash(name+"_temp")+".txt";
 		FileInfo file = new FileInfo(_filePath);
 		if (!file.Exists) {
 			_intValues = new Dictionary<string,int>();
@@ -256,11 +256,11 @@ public class ObfuscatedFile : SaveFile {
 	}
 
 	protected int GetIntValue(string key, int returnDefault) {
-		string key1 = LorviRo.GetHash(key);
+		string key1 = HashUtils.GetHash(key);
 		if (!_intValues.ContainsKey(key1)) {
 			return returnDefault;
 		}
-		string key2 = LorviRo.GetHash(key+"_zK");
+		string key2 = HashUtils.GetHash(key+"_zK");
 		if (!_intValues.ContainsKey(key2)) {
 			return returnDefault;
 		}
@@ -272,8 +272,8 @@ public class ObfuscatedFile : SaveFile {
 	}
 	
 	protected void SetIntValue(string key, int val) {
-		string key1 = LorviRo.GetHash(key);
-		string key2 = LorviRo.GetHash(key+"_zK");
+		string key1 = HashUtils.GetHash(key);
+		string key2 = HashUtils.GetHash(key+"_zK");
 		
 		int random = UnityEngine.Random.Range(0, 99999999);
 		int value = val ^ random;
@@ -296,7 +296,7 @@ public class ObfuscatedFile : SaveFile {
 	}
 	
 	protected string GetStringValue(string key, string returnDefault) {
-		string key1 = LorviRo.GetHash(key);
+		string key1 = HashUtils.GetHash(key);
 		if (!_stringValues.ContainsKey(key1)) {
 			return returnDefault;
 		}
@@ -305,7 +305,7 @@ public class ObfuscatedFile : SaveFile {
 	}
 	
 	protected void SetStringValue(string key, string val) {
-		string key1 = LorviRo.GetHash(key);
+		string key1 = HashUtils.GetHash(key);
 		
 		if (_stringValues.ContainsKey(key1)) {
 			_stringValues[key1] = val;
@@ -318,20 +318,20 @@ public class ObfuscatedFile : SaveFile {
 	}
 	
 	protected void SetHashValue(string key, string val) {
-		string key1 = LorviRo.GetHash(key+"_deez");
+		string key1 = HashUtils.GetHash(key+"_deez");
 		if (_hashValues.ContainsKey(key1)) {
-			_hashValues[key1] = LorviRo.GetHash(val+"_hashington");
+			_hashValues[key1] = HashUtils.GetHash(val+"_hashington");
 		}
 		else {
-			_hashValues.Add(key1, LorviRo.GetHash(val+"_hashington"));
+			_hashValues.Add(key1, HashUtils.GetHash(val+"_hashington"));
 		}
 	}
 	
 	protected bool CheckHashValue(string key, string val) {
-		string key1 = LorviRo.GetHash(key+"_deez");
+		string key1 = HashUtils.GetHash(key+"_deez");
 		if (!_hashValues.ContainsKey(key1)) {
 			return false;
 		}
-		return LorviRo.GetHash(val+"_hashington") == _hashValues[key1];
+		return HashUtils.GetHash(val+"_hashington") == _hashValues[key1];
 	}
 }

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Security.Cryptography;
 
-public class LorviRo {
+public class HashUtils {
 	protected static MD5 md5;
 	
 	public static string GetHash(string str) {
@@ -11,10 +11,10 @@ public class LorviRo {
 		MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
 		Byte[] encodedBytes = md5.ComputeHash(originalBytes);
  
-		string filename = String.Empty;
+		string hash = String.Empty;
 		for (int i = 0; i < encodedBytes.Length; i++) {
-			filename+=Convert.ToString(encodedBytes[i],16).PadLeft(2,'0');
+			hash+=Convert.ToString(encodedBytes[i],16).PadLeft(2,'0');
 		}
-		return filename.PadLeft(32,'0');
+		return hash.PadLeft(32,'0');
 	}
 }
