@@ -115,7 +115,7 @@ public class Player : MonoBehaviour {
         feasting = true;
         GameManager.instance.BeginPlayerFeast();
         playerAnimation.BeginFeast(GameManager.instance.stepDistance, moveForwardCooldown);
-        StartCoroutine(DelatedPlayerKill());
+        StartCoroutine(DelayedPlayerKill());
     }
 
     public void Feast() {
@@ -141,7 +141,7 @@ public class Player : MonoBehaviour {
         _transform.position = new Vector3(GameManager.instance.GetStepHorizontalPosition(step), 0f, 0f);
     }
 
-    public IEnumerator DelatedPlayerKill() {
+    public IEnumerator DelayedPlayerKill() {
         yield return new WaitForSeconds(0.05f);
         _feastingRagdoll = GameManager.instance.enemy.Kill(enemyAttachment);
     }
