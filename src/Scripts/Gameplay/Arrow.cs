@@ -141,12 +141,11 @@ public class ArrowManager : MonoBehaviour {
                     _activeArrows.RemoveFirst();
                     _activeArrows.AddLast(n);
                     arrow = n.Value;
-                };
+                }
                 arrow.Fire(step, arrowTime, ArrowStartHeight(step), arrowGravity);
             }
-            float v = (float)(GameManager.instance.playerScore) / (float)scoreForMinDelay;
-            var r = Vector2.Lerp(maxFireDelayRange, minFireDelayRange, v);
-            _arrowSpawnCooldown = _minArrowSpawnTime + Random.Range(r.x, r.y);
+            var fireDelayRange = Vector2.Lerp(maxFireDelayRange, minFireDelayRange, (float)GameManager.instance.playerScore / scoreForMinDelay);
+            _arrowSpawnCooldown = _minArrowSpawnTime + Random.Range(fireDelayRange.x, fireDelayRange.y);
         }
         var node = _activeArrows.First;
         bool gameOver = GameManager.instance.gameState == GameState.OVER;
@@ -170,7 +169,7 @@ public class ArrowManager : MonoBehaviour {
     }
 
     protected int GetNextArrowStep() {
-        float chanceToTargetPlayer = Mathf.Lerp(minChanceToTargetPlayer, maxChanceToTargetPlayer, (float)GameManager.instance.playerScore / (float)scoreForMinDelay);
+        float chanceToTargetPlayer = Mathf.Lerp(minChanceToTargetPlayer, maxChanceToTargetPlayer, (float)GameManager.instance.playerScore / scoreForMinDelay);
         if (Random.Range(0, (int)(1f / chanceToTargetPlayer)) == 0)
             return GameManager.instance.GetRandomPlayerStep();
         else
