@@ -150,7 +150,6 @@ namespace UnityEngine {
         }
 
         public Transform transform { get; }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return _active; } }
         public bool activeInHierarchy { get { return _active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
         internal bool live { get { return !destroyed && inScene && activeInHierarchy; } }

@@ -31,7 +31,7 @@ public class ScreenFlash : MonoBehaviour {
 
     public void Flash(float duration) {
         _flashTimer = Time.realtimeSinceStartup + duration;
-        flash.gameObject.SetActive(true);
+        flash.SetActive(true);
     }
 }
 
